@@ -289,6 +289,8 @@ namespace AVRDownloadProgram
                 Application.DoEvents();
                 Thread.Sleep(50);
             }
+            // Once a reply came, the timeout must not end a transfer started next.
+            mTimer.Stop();
             return mStatus;
         }
 
@@ -530,6 +532,7 @@ namespace AVRDownloadProgram
                             SendOnePageSucces(this, null);
                         // Advances only on 0xE8; after the last page 'Q' ends the transfer.
                         mPageID++;
+                        mRetryTime = 0;
                         if (mPageID < mPageCount)
                         {
                             SendOneFlashPage();                            
@@ -544,8 +547,7 @@ namespace AVRDownloadProgram
                     else if (data == 0xE9)   // 数据传输错误
                     {
                         mTimer.Stop();
-                        // mRetryTime is reset only when 0xEC starts the transfer, not per page, so
-                        // the three retries are shared by all pages.
+                        // mRetryTime is reset for each page, so every page has its own three retries.
                         if (mRetryTime < RetryMax)
                         {
                             mRetryTime++;

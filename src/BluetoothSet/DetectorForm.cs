@@ -16,16 +16,16 @@ namespace BluetoothSet
             mDetector = detector;
             ShowInTaskbar = false;
             FormBorderStyle = FormBorderStyle.None;
+            Opacity = 0;
         }
 
         /// <summary>
-        /// Show creates the handle, but the window never becomes visible.
+        /// Shown once so that the window is made and counted among the open forms, then hidden.
         /// </summary>
-        protected override void SetVisibleCore(bool value)
+        protected override void OnShown(EventArgs e)
         {
-            if (!IsHandleCreated)
-                CreateHandle();
-            base.SetVisibleCore(false);
+            base.OnShown(e);
+            Hide();
         }
 
         protected override void WndProc(ref Message m)
