@@ -24,6 +24,10 @@ test)
     exit $rc
     ;;
 run)
+    # the board stand-in, listed as a USB serial port while the program runs
+    python3 stubs/board.py --link /dev/ttyUSB9 --out /tmp/board-image.bin &
+    trap "kill $!" EXIT
+    sleep 1
     exe=src/FirmwareUpload/bin/Debug/net48/FirmwareUpload.exe
     if [ -n "${DISPLAY:-}" ]; then mono "$exe"; else xvfb-run -a mono "$exe"; fi
     ;;
