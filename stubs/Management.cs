@@ -7,7 +7,7 @@ using System.IO;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private string mQuery;
 
@@ -24,10 +24,17 @@ namespace System.Management
                     objects.Add(new ManagementObject("USB Serial Port (" + device + ")"));
             return objects;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : List<ManagementObject>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObject

@@ -170,11 +170,12 @@ namespace AVRDownloadProgram
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
-                if (searcher != null && searcher.Get() != null)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
+                using (ManagementObjectCollection objects = searcher.Get())
+                if (searcher != null && objects != null)
                 {
                     // avalable ports
-                    foreach (ManagementObject obj in searcher.Get())
+                    foreach (ManagementObject obj in objects)
                     {
                         // Only the first matching device is used; the loop returns on it even when
                         // no port can be taken from its name.

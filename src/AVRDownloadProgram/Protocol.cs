@@ -28,7 +28,7 @@ namespace AVRDownloadProgram
 
         private BluetoothSet.DriveDetector mDetector;
 
-        private System.Windows.Forms.Timer mTimer;
+        private System.Timers.Timer mTimer;
 
         private Boolean mWaitBootloader;
 
@@ -80,12 +80,12 @@ namespace AVRDownloadProgram
             mSerial = new SerialPort();
             mSerial.DataReceived += new SerialDataReceivedEventHandler(mSerial_DataReceived);
                         
-            mTimer = new System.Windows.Forms.Timer();
+            mTimer = new System.Timers.Timer();
             mTimer.Enabled = false;
-            // Reply timeout of 200 ms. As a Forms timer it ticks only while the UI thread pumps
-            // messages, which the polling loops do through DoEvents.
+            // Reply timeout of 200 ms. It ticks on a pool thread, so it also runs out when it was
+            // started on the serial receive thread.
             mTimer.Interval = 200;
-            mTimer.Tick += new EventHandler(mTimer_Tick);
+            mTimer.Elapsed += new System.Timers.ElapsedEventHandler(mTimer_Tick);
             
             mDetector = new BluetoothSet.DriveDetector();
             mDetector.DeviceArrived += new DriveDetectorEventHandler(mDetector_DeviceArrived);
@@ -289,8 +289,6 @@ namespace AVRDownloadProgram
                 Application.DoEvents();
                 Thread.Sleep(50);
             }
-            // Once a reply came, the timeout must not end a transfer started next.
-            mTimer.Stop();
             return mStatus;
         }
 
@@ -362,6 +360,7 @@ namespace AVRDownloadProgram
             mDownloadErrorFlag = false;
             mTrans = MJComTransStatus.DownCore;
             Write('E');
+            mTimer.Start();
             // Waits until ProcessData or the timeout sets Idel; mDownloadErrorFlag then tells
             // success from failure.
             while (mTrans != MJComTransStatus.Idel)
@@ -388,6 +387,7 @@ namespace AVRDownloadProgram
             mDownloadErrorFlag = false;
             mTrans = MJComTransStatus.DownUser;
             Write('D');
+            mTimer.Start();
             while (mTrans != MJComTransStatus.Idel)
             {
                 Application.DoEvents();
@@ -588,7 +588,9 @@ namespace AVRDownloadProgram
                         mStatus = MJComDeviceStatus.Unknown;
                     }
                     // Any byte other than 'B' or 'R' ends the query as Unknown; the event runs on
-                    // the serial receive thread.
+                    // the serial receive thread. Once a reply came, the timeout must not end a
+                    // transfer started next.
+                    mTimer.Stop();
                     if (ComDeviceStatusChanged != null)
                         ComDeviceStatusChanged(this, null);
 

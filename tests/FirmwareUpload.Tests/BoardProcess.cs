@@ -26,10 +26,22 @@ namespace FirmwareUpload.Tests
             Port = mProcess.StandardOutput.ReadLine();
         }
 
+        // SIGSTOP: the board answers nothing until Resume
+        public void Pause()
+        {
+            kill(mProcess.Id, 19);
+        }
+
+        public void Resume()
+        {
+            kill(mProcess.Id, 18);
+        }
+
         public void Dispose()
         {
-            // SIGTERM, so that the board removes its --link
+            // SIGTERM, so that the board removes its --link; a paused board takes it once resumed
             kill(mProcess.Id, 15);
+            Resume();
             mProcess.WaitForExit(5000);
             File.Delete(OutFile);
         }

@@ -76,6 +76,26 @@ namespace FirmwareUpload.Tests
             }
         }
 
+        [Theory]
+        [InlineData(false, 0)]
+        [InlineData(true, 1)]
+        public void DownloadFailsWhenTheBoardStopsAnswering(bool firmware, int pagesAnswered)
+        {
+            using (BoardProcess board = new BoardProcess())
+            {
+                MJSerialObj serial = Open(board);
+                int pagesSent = 0;
+                serial.SendOnePageSucces += (s, e) => { if (++pagesSent == pagesAnswered) board.Pause(); };
+                if (pagesAnswered == 0)
+                    board.Pause();
+                // a download still waiting after 3 s gets its board back, and then succeeds
+                using (new System.Threading.Timer(_ => board.Resume(), null, 3000, Timeout.Infinite))
+                    Assert.False(firmware ? serial.DownloadFirmware(Image(3), 3) : serial.DownloadUserProgram(Image(3), 3));
+                Assert.Equal(pagesAnswered, pagesSent);
+                serial.CloseSerialPort();
+            }
+        }
+
         [Fact]
         public void ResetWaitsForTheBootloaderOnlyWhenAsked()
         {
