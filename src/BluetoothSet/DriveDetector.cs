@@ -11,9 +11,9 @@ namespace BluetoothSet
     [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
     public struct DEV_BROADCAST_PORT
     {
-         public uint dbcv_size;
-         public uint dbcv_devicetype;
-         public uint dbcv_reserved;
+         public uint dbcp_size;
+         public uint dbcp_devicetype;
+         public uint dbcp_reserved;
          public char dbcp_name;
     }
 
@@ -66,10 +66,7 @@ namespace BluetoothSet
             if (m.Msg == WM_DEVICECHANGE)  // if we received a system event  
             {
                 // The wParam value identifies what is occurring.
-                IntPtr pDevBroadcastHeader = m.WParam;
-                // For WM_DEVICECHANGE, WParam holds the event type rather than a pointer, so it is
-                // read as an integer.
-                int nEventType = pDevBroadcastHeader.ToInt32();
+                int nEventType = m.WParam.ToInt32();
                 switch (nEventType)
                 {
                     case (int)DBT_DEVICEARRIVAL:
@@ -80,14 +77,14 @@ namespace BluetoothSet
                             {
                                 // The port name starts at byte 12, after the three 4-byte header
                                 // fields (size, device type, reserved).
-                                string sDevName = Marshal.PtrToStringAuto((System.IntPtr)((long)(IntPtr)m.LParam + 12L));
+                                string sDevName = Marshal.PtrToStringAuto(m.LParam + 12);
 
                                 // Events run on the thread that calls WndProc; with no subscriber
                                 // the notice is dropped.
                                 if (DeviceArrived != null)
                                 {
-                                    USBUartDetectorEventArgs X = new USBUartDetectorEventArgs(sDevName);
-                                    DeviceArrived(this, X);                                 
+                                    USBUartDetectorEventArgs args = new USBUartDetectorEventArgs(sDevName);
+                                    DeviceArrived(this, args);                                 
                                 }
                                 break;
                             }
@@ -98,11 +95,11 @@ namespace BluetoothSet
                         {
                             if (Marshal.ReadInt32(m.LParam, 4) == DBT_DEVTYP_PORT)
                             {
-                                string sDevRemove = Marshal.PtrToStringAuto((System.IntPtr)((long)(IntPtr)m.LParam + 12L));
+                                string sDevRemove = Marshal.PtrToStringAuto(m.LParam + 12);
                                 if (DeviceRemoved != null)
                                 {
-                                    USBUartDetectorEventArgs X = new USBUartDetectorEventArgs(sDevRemove);
-                                    DeviceRemoved(this, X);
+                                    USBUartDetectorEventArgs args = new USBUartDetectorEventArgs(sDevRemove);
+                                    DeviceRemoved(this, args);
                                 }
                             }
                             break;
