@@ -85,7 +85,7 @@ namespace AVRDownloadProgram
             // Reply timeout of 200 ms. It ticks on a pool thread, so it also runs out when it was
             // started on the serial receive thread.
             mTimer.Interval = 200;
-            mTimer.Elapsed += new System.Timers.ElapsedEventHandler(mTimer_Tick);
+            mTimer.Elapsed += new System.Timers.ElapsedEventHandler(mTimer_Elapsed);
             
             mDetector = new BluetoothSet.DriveDetector();
             mDetector.DeviceArrived += new DriveDetectorEventHandler(mDetector_DeviceArrived);
@@ -441,7 +441,7 @@ namespace AVRDownloadProgram
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mTimer_Tick(object sender, EventArgs e)
+        private void mTimer_Elapsed(object sender, EventArgs e)
         {
             // A tick means no reply came in time: any pending transfer or status query ends, and
             // the download counts as failed.
